@@ -169,9 +169,8 @@ namespace Autogen_WS
                             row++;
                         }
 
-                        // At least two layer columns are required; a single one is rejected like
-                        // none.
-                        if (cnt_letter <= 1)
+                        // At least one layer column is required.
+                        if (cnt_letter == 0)
                         {
                             this.ErrorMsgbox?.Invoke("X 层HMI寄存器 找不到");
                             return false;

@@ -11,6 +11,10 @@ namespace Autogen_WS
     /// </summary>
     public class PLCGroup
     {
+        /// <summary>
+        /// Both lists start empty rather than null, so code can add to or iterate a new group
+        /// before any load. Load fills this existing instance in place.
+        /// </summary>
         public List<PLCVariable> Variables = new List<PLCVariable>();
         public List<PLCDevice> Devices = new List<PLCDevice>();
 
@@ -26,6 +30,10 @@ namespace Autogen_WS
 
         public class PLCVariable
         {
+            /// <summary>
+            /// DeviceIndex selects the controller for this variable, so it stays tied to positions
+            /// in Devices.
+            /// </summary>
             public int DeviceIndex { get; set; }
 
             /// <summary>
