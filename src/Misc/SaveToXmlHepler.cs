@@ -84,14 +84,13 @@ namespace Misc
 
         private static object FromElement(XElement element, Type type, object existing)
         {
-            if (type == typeof(string)) return element.Value;
             if (type == typeof(IPEndPoint)) return StringConverter.ToIPEndPoint(element.Value);
             if (IsText(type)) return Convert.ChangeType(element.Value, type, CultureInfo.InvariantCulture);
 
             object obj = existing ?? Activator.CreateInstance(type);
             if (obj is IList list)
             {
-                Type itemType = type.IsGenericType ? type.GetGenericArguments()[0] : typeof(string);
+                Type itemType = type.GetGenericArguments()[0];
                 list.Clear();
                 foreach (XElement item in element.Elements())
                 {
