@@ -32,6 +32,7 @@ namespace Autogen_WS
         private bool mIsCreateCSharp;
 
         DataInfos di;
+        Thread thread;
 
         /// <summary>
         /// The window's context is the loader, so the progress bar binds to Progress. The input
@@ -73,6 +74,9 @@ namespace Autogen_WS
 
         private void button1_Click(object sender, RoutedEventArgs e)
         {
+            // One run at a time: a second run would share the loader and its paths.
+            if (this.thread != null && this.thread.IsAlive) return;
+
             FileInfo file;
             try
             {
@@ -99,8 +103,8 @@ namespace Autogen_WS
             this.di.CSharpPath_Weighter = this.CSharpPath_WeighterC;
             // This is a foreground thread, so closing the window does not end the process until
             // the run returns.
-            var thread = new Thread(this.Gen);
-            thread.Start();
+            this.thread = new Thread(this.Gen);
+            this.thread.Start();
         }
 
         private void button2_Click(object sender, RoutedEventArgs e)
