@@ -147,8 +147,7 @@ namespace Autogen_WS
                 {
                     using (var sheet1 = package.Workbook.Worksheets["各层参数"])
                     {
-                        // This variable walks the header columns of row 1, not rows.
-                        int row = col_plcaddr;
+                        int col = col_plcaddr;
                         System.Text.RegularExpressions.Regex match = new System.Text.RegularExpressions.Regex(@"[A-F]层HMI寄存器");
                         while (true)
                         {
@@ -156,7 +155,7 @@ namespace Autogen_WS
                             try
                             {
                                 // A missing cell or a missing sheet throws here and ends the scan.
-                                field = sheet1.Cells[1, row].Value.ToString();
+                                field = sheet1.Cells[1, col].Value.ToString();
                             }
                             catch
                             {
@@ -166,7 +165,7 @@ namespace Autogen_WS
                             if (field == null) break;
                             if (field == "") break;
                             if (match.IsMatch(field)) cnt_letter++;
-                            row++;
+                            col++;
                         }
 
                         // At least one layer column is required.
@@ -176,7 +175,7 @@ namespace Autogen_WS
                             return false;
                         }
 
-                        row = 2;
+                        int row = 2;
                         while (true)
                         {
                             WS_ItemInfo ii = new WS_ItemInfo();
