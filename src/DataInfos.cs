@@ -148,7 +148,7 @@ namespace Autogen_WS
                     using (var sheet1 = package.Workbook.Worksheets["各层参数"])
                     {
                         int col = col_plcaddr;
-                        System.Text.RegularExpressions.Regex match = new System.Text.RegularExpressions.Regex(@"[A-F]层HMI寄存器");
+                        System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"[A-F]层HMI寄存器");
                         while (true)
                         {
                             string field;
@@ -164,7 +164,7 @@ namespace Autogen_WS
 
                             if (field == null) break;
                             if (field == "") break;
-                            if (match.IsMatch(field)) cnt_letter++;
+                            if (regex.IsMatch(field)) cnt_letter++;
                             col++;
                         }
 
@@ -441,10 +441,10 @@ namespace Autogen_WS
             Dictionary<string, WS_ItemInfo> dic = new Dictionary<string, WS_ItemInfo>();
             // Matches single-digit indices only, Items[0] to Items[9]. Items[10] and higher are
             // left out of the class.
-            System.Text.RegularExpressions.Regex match = new System.Text.RegularExpressions.Regex("Items\\[[0-9]\\]");
+            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("Items\\[[0-9]\\]");
             foreach (var info in this.infos)
             {
-                if (!match.IsMatch(info.objectName)) continue;
+                if (!regex.IsMatch(info.objectName)) continue;
 
                 // All layers share one property, and the first layer's entry supplies the
                 // description and type.
